@@ -47,7 +47,7 @@ public class BankAccountService : IBankAccountService
         // Cash accounts always store empty bank details, whatever the request sends.
         bool isCash = request.Type == AccountType.Cash;
 
-        var bankAccount = new BankAccount
+        var bankAccount = new Domain.Entities.BankAccount
         {
             Name           = request.Name,
             Type           = request.Type,

@@ -29,7 +29,7 @@ public class BankAccountHistoryService : IBankAccountHistoryService
     /// Synchronous work wrapped in a task. Keys here must match FieldsToCompare or diffs will miss
     /// fields.
     /// </summary>
-    public Task<EntitySnapshot> CreateSnapshotAsync(BankAccount bankAccount)
+    public Task<EntitySnapshot> CreateSnapshotAsync(Domain.Entities.BankAccount bankAccount)
     {
         var fields = new Dictionary<string, object?>
         {
@@ -45,7 +45,7 @@ public class BankAccountHistoryService : IBankAccountHistoryService
         return Task.FromResult(new EntitySnapshot(fields));
     }
 
-    public async Task RecordCreatedAsync(BankAccount created)
+    public async Task RecordCreatedAsync(Domain.Entities.BankAccount created)
     {
         var after = await CreateSnapshotAsync(created);
         await _clientEventService.RegisterAsync(
@@ -60,7 +60,7 @@ public class BankAccountHistoryService : IBankAccountHistoryService
     /// Takes the "before" snapshot from the caller, so it must be captured before the entity is
     /// modified.
     /// </summary>
-    public async Task RecordUpdatedAsync(EntitySnapshot before, BankAccount updated)
+    public async Task RecordUpdatedAsync(EntitySnapshot before, Domain.Entities.BankAccount updated)
     {
         var after = await CreateSnapshotAsync(updated);
         var changedFields = GetChangedFields(before, after);

@@ -37,7 +37,7 @@ namespace Melrarex.Application.Interfaces.Services.Supplier
             // Normalises the document before its length is checked and before it is stored, so the
             // duplicate lookup and the saved value use the same form. Whether punctuation is
             // removed depends on cnpjNormalizeRegex.
-            string document = request.CnpjOrCpf.cnpjNormalizeRegex();
+            string document = CnpjNormalize.cnpjNormalizeRegex(request.CnpjOrCpf);
 
             // Length decides which check digit rule applies: 11 characters is tested as a CPF and
             // 14 as a CNPJ. Any other length is rejected without running a check.

@@ -42,7 +42,7 @@ public class TransactionHistoryService : ITransactionHistoryService
         _supplierRepository = supplierRepository;
     }
 
-    public async Task<EntitySnapshot> CreateSnapshotAsync(Transaction transaction)
+    public async Task<EntitySnapshot> CreateSnapshotAsync(Domain.Entities.Transaction transaction)
     {
         // A loaded navigation is used only when its id matches the foreign key; otherwise the name
         // is fetched so a changed id is not paired with a stale name.
@@ -99,7 +99,7 @@ public class TransactionHistoryService : ITransactionHistoryService
         return new EntitySnapshot(fields);
     }
 
-    public async Task RecordCreatedAsync(Transaction created)
+    public async Task RecordCreatedAsync(Domain.Entities.Transaction created)
     {
         var snapshot = await CreateSnapshotAsync(created);
         await _clientEventService.RegisterAsync(
@@ -109,7 +109,7 @@ public class TransactionHistoryService : ITransactionHistoryService
             new { After = snapshot.Fields });
     }
 
-    public async Task RecordUpdatedAsync(EntitySnapshot before, Transaction updated)
+    public async Task RecordUpdatedAsync(EntitySnapshot before, Domain.Entities.Transaction updated)
     {
         // The after snapshot is built from the updated entity so it is compared against the
         // snapshot taken before the change.

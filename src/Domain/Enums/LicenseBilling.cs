@@ -1,0 +1,10 @@
+namespace Melrarex.Domain.Enums;
+
+/// <summary>
+/// Billing cycle of a licence.
+/// </summary>
+public enum LicenseBilling
+{
+    Monthly,
+    Yearly
+}

@@ -1,0 +1,11 @@
+namespace Melrarex.Domain.Enums;
+
+/// <summary>
+/// Licence plans, each with its own member limit.
+/// </summary>
+public enum LicensePlan
+{
+    Basic,
+    Professional,
+    Plus
+}

@@ -1,0 +1,11 @@
+namespace Melrarex.Domain.Enums;
+
+/// <summary>
+/// Access profile of a staff user.
+/// </summary>
+public enum ProfileAccessType
+{
+    Administrator,
+    Financial,
+    Viewer
+}

@@ -1,0 +1,11 @@
+namespace Melrarex.Domain.Enums;
+
+/// <summary>
+/// Kind of principal a token is issued to.
+/// </summary>
+public enum RoleType
+{
+    Admin,
+    Client,
+    User
+}

@@ -1,0 +1,10 @@
+namespace Melrarex.Domain.Enums;
+
+/// <summary>
+/// Income or expense.
+/// </summary>
+public enum TransactionType
+{
+    Income,
+    Expense
+}
