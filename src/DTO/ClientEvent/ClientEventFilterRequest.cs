@@ -3,15 +3,14 @@ using Melrarex.Domain.Enums;
 namespace Melrarex.Application.DTO.ClientEvent;
 
 /// <summary>
-/// Every filter is optional; From and To bound the creation time.
+/// Every filter is optional, the page too; From and To bound the creation time. Constructor
+/// parameters, so that a query string may leave any of them out.
 /// </summary>
-public class ClientEventFilterRequest
-{
-    public EventEntityType? EntityType { get; set; }
-    public int? EntityId { get; set; }
-    public ClientEventType? Type { get; set; }
-    public DateTime? From { get; set; }
-    public DateTime? To { get; set; }
-    public int Page { get; set; }
-    public int PageSize { get; set; }
-}
+public record ClientEventFilterRequest(
+    EventEntityType? EntityType = null,
+    int? EntityId = null,
+    ClientEventType? Type = null,
+    DateTime? From = null,
+    DateTime? To = null,
+    int Page = 0,
+    int PageSize = 0);
