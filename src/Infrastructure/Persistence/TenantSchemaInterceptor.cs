@@ -18,12 +18,14 @@ public class TenantSchemaInterceptor : DbConnectionInterceptor
 
     public override void ConnectionOpened(DbConnection connection, ConnectionEndEventData eventData)
     {
-        SearchPathCommand(connection).ExecuteNonQuery();
+        using var command = SearchPathCommand(connection);
+        command.ExecuteNonQuery();
     }
 
     public override async Task ConnectionOpenedAsync(DbConnection connection, ConnectionEndEventData eventData, CancellationToken cancellationToken = default)
     {
-        await SearchPathCommand(connection).ExecuteNonQueryAsync(cancellationToken);
+        await using var command = SearchPathCommand(connection);
+        await command.ExecuteNonQueryAsync(cancellationToken);
     }
 
     private DbCommand SearchPathCommand(DbConnection connection)
