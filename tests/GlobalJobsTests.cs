@@ -48,6 +48,30 @@ public class GlobalJobsTests
     }
 
     [Fact]
+    public async Task Admin_account_is_managed()
+    {
+        var id = (await _api.Post("/api/admins", new { name = "Caio", email = "caio@igreja.org", password = "velha" })).GetProperty("id").GetInt32();
+
+        await _api.Put("/api/admins", new { id, name = "Caio Lima", email = " ", password = "nova" });
+        var updated = await _api.Get($"/api/admins/{id}");
+        Assert.Equal("Caio Lima", updated.GetProperty("name").GetString());
+        Assert.Equal("caio@igreja.org", updated.GetProperty("email").GetString());
+        await _api.Post("/api/admins/login", new { email = "caio@igreja.org", password = "nova" });
+
+        await _api.Delete($"/api/admins/{id}");
+        Assert.DoesNotContain(id, Ids(await _api.Get("/api/admins")));
+        Assert.Contains(id, Ids(await _api.Get("/api/admins/deleted")));
+        await _api.Put($"/api/admins/{id}/restore");
+        Assert.Contains(id, Ids(await _api.Get("/api/admins")));
+
+        await _api.Put($"/api/admins/{id}/status");
+        Assert.False((await _api.Get($"/api/admins/{id}")).GetProperty("status").GetBoolean());
+
+        await _api.Delete($"/api/admins/{id}/permanent");
+        Assert.Equal("NotFound", await _api.Fail(HttpMethod.Delete, $"/api/admins/{id}"));
+    }
+
+    [Fact]
     public async Task Client_is_registered_with_its_own_schema_and_signs_in()
     {
         var cnpj = ApiFixture.NewDocument(cnpj: true);
