@@ -5,6 +5,7 @@ public interface ITenantProvider
 {
     string GetSchemaName();
     int GetClientId();
+    int GetUserId();
     void SetTenantSchema(string schemaName);
     int GetMemberLimit();
     bool IsLicenseActive();

@@ -66,6 +66,7 @@ public class GlobalJobsTests
 
         await _api.Put($"/api/admins/{id}/status");
         Assert.False((await _api.Get($"/api/admins/{id}")).GetProperty("status").GetBoolean());
+        Assert.Equal("Conta inativa.", await _api.Fail(HttpMethod.Post, "/api/admins/login", new { email = "caio@igreja.org", password = "nova" }));
 
         await _api.Delete($"/api/admins/{id}/permanent");
         Assert.Equal("NotFound", await _api.Fail(HttpMethod.Delete, $"/api/admins/{id}"));
@@ -84,6 +85,10 @@ public class GlobalJobsTests
         Assert.Equal("sede" + cnpj, login.GetProperty("schema").GetString());
         Assert.Equal("AlreadyExiste", await _api.Fail(HttpMethod.Post, "/api/clients", new { cnpj, name = "Outra", schemaName = "outra" + cnpj, password = "x" }));
         Assert.Equal("InvalidCnpj", await _api.Fail(HttpMethod.Post, "/api/clients", new { cnpj = "11.222.333/0001-82", name = "Outra", schemaName = "invalida", password = "x" }));
+
+        var other = ApiFixture.NewDocument(cnpj: true);
+        Assert.Contains("already exists", await _api.Fail(HttpMethod.Post, "/api/clients", new { cnpj = other, name = "Outra", schemaName = "sede" + cnpj, password = "x" }));
+        await _api.Post("/api/clients", new { cnpj = other, name = "Outra", schemaName = "outra" + other, password = "x" });
     }
 
     [Fact]
@@ -104,6 +109,7 @@ public class GlobalJobsTests
 
         await _api.Put($"/api/clients/{tenant.ClientId}/status");
         Assert.False((await _api.Get($"/api/clients/{tenant.ClientId}")).GetProperty("isActive").GetBoolean());
+        Assert.Equal("Conta inativa.", await _api.Fail(HttpMethod.Post, "/api/clients/login", new { cnpj = newCnpj, password = "cliente" }));
     }
 
     [Theory]
@@ -163,6 +169,12 @@ public class GlobalJobsTests
         await tenant.User.Put("/api/users", new { id, cpf = newCpf });
         await _api.Post("/api/users/login", new { cpf = newCpf, password = "usuario" });
         Assert.Equal("Usuário não encontrado", await _api.Fail(HttpMethod.Post, "/api/users/login", new { cpf = tenant.UserCpf, password = "usuario" }));
+
+        await tenant.User.Put($"/api/users/{id}/status");
+        Assert.Equal("Conta inativa.", await _api.Fail(HttpMethod.Post, "/api/users/login", new { cpf = newCpf, password = "usuario" }));
+        await tenant.User.Put($"/api/users/{id}/status");
+        await tenant.User.Delete($"/api/users/{id}");
+        Assert.Equal("Conta inativa.", await _api.Fail(HttpMethod.Post, "/api/users/login", new { cpf = newCpf, password = "usuario" }));
 
         await tenant.User.Delete($"/api/users/{id}/permanent");
         Assert.Equal("Usuário não encontrado", await _api.Fail(HttpMethod.Post, "/api/users/login", new { cpf = newCpf, password = "usuario" }));

@@ -60,6 +60,8 @@ public class TenantJobsTests
 
         Assert.Equal("Maria", (await user.Post("/api/members", member)).GetProperty("name").GetString());
         Assert.Equal("Existing", await user.Fail(HttpMethod.Post, "/api/members", member));
+        var other = await user.Post("/api/members", new { cpf = ApiFixture.NewDocument(), name = "Pedro" });
+        Assert.Equal("Existing", await user.Fail(HttpMethod.Put, "/api/members", new { id = Id(other), member.cpf }));
     }
 
     [Fact]
@@ -124,6 +126,13 @@ public class TenantJobsTests
         await books.Api.Delete($"/api/categories/{level4}");
         await books.Api.Delete($"/api/categories/{level3}");
         Assert.Equal("InvalidData", await books.Api.Fail(HttpMethod.Put, $"/api/categories/{level4}/restore"));
+        Assert.Equal("InvalidData", await books.Api.Fail(HttpMethod.Put, $"/api/categories/{books.Income}", new { parentId = books.Income }));
+
+        await books.Api.Put($"/api/categories/{level3}/restore");
+        await books.Api.Put($"/api/categories/{level3}", new { parentId = books.ExpenseRoot });
+        await books.Api.Put($"/api/categories/{level4}/restore");
+        var restored = await books.Api.Get($"/api/categories/{level4}");
+        Assert.Equal((1, 3), (restored.GetProperty("type").GetInt32(), restored.GetProperty("level").GetInt32()));
     }
 
     [Theory]
@@ -165,8 +174,10 @@ public class TenantJobsTests
         Assert.Equal("Conflict", await books.Api.Fail(HttpMethod.Delete, $"/api/transactions/{income}/permanent"));
         await books.Api.Delete($"/api/transactions/{income}");
         Assert.Equal(0m, await books.BalanceAsync(other));
+        await books.Api.Put($"/api/transactions/{income}", new { amount = 300 });
+        Assert.Equal(0m, await books.BalanceAsync(other));
         await books.Api.Put($"/api/transactions/{income}/restore");
-        Assert.Equal(500m, await books.BalanceAsync(other));
+        Assert.Equal(300m, await books.BalanceAsync(other));
     }
 
     [Fact]
@@ -192,6 +203,10 @@ public class TenantJobsTests
         var page = await books.Api.Get($"/api/client-events/{books.Tenant.ClientId}?entityType=BankAccount");
         Assert.Equal(1, page.GetProperty("total").GetInt32());
         Assert.Equal("BankAccountCreated", page.GetProperty("items")[0].GetProperty("type").GetString());
+
+        await _fixture.Client(books.Tenant.ClientToken).Post("/api/bank-accounts", new { name = "Cofre", type = 2 });
+        page = await books.Api.Get($"/api/client-events/{books.Tenant.ClientId}?entityType=BankAccount");
+        Assert.Equal([null, "Joana"], page.GetProperty("items").EnumerateArray().Select(e => e.GetProperty("userName").GetString()));
     }
 
     [Fact]

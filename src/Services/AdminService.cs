@@ -40,6 +40,9 @@ public class AdminService : IAdminService
         if (!validPass)
             throw new Exception("Senha inválida.");
 
+        if (!admin.Status || admin.IsDeleted)
+            throw new Exception("Conta inativa.");
+
         // Any password still in the older format is rehashed with PBKDF2 after a successful check,
         // so it upgrades on first login.
         if (!admin.Password.StartsWith("pbkdf2:"))

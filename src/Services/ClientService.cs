@@ -14,11 +14,13 @@ public class ClientService : IClientService
 {
     private readonly IClientRepository _clientRepository;
     private readonly ITokenService _tokenService;
+    private readonly IDbTransactionRunner _dbTransactionRunner;
 
-    public ClientService(IClientRepository clientRepository, ITokenService tokenService)
+    public ClientService(IClientRepository clientRepository, ITokenService tokenService, IDbTransactionRunner dbTransactionRunner)
     {
         _clientRepository = clientRepository;
         _tokenService = tokenService;
+        _dbTransactionRunner = dbTransactionRunner;
     }
 
     public async Task<ClientLoginResponse> LoginAsync(ClientLoginRequest request)
@@ -42,6 +44,9 @@ public class ClientService : IClientService
         bool validPass = PasswordHasher.VerifyPassword(request.Password, client.Password);
         if (!validPass)
             throw new Exception("Senha inválida.");
+
+        if (!client.Status || client.IsDeleted)
+            throw new Exception("Conta inativa.");
 
         // Older-format passwords are replaced with PBKDF2 after a successful login.
         if (!client.Password.StartsWith("pbkdf2:"))
@@ -100,10 +105,14 @@ public class ClientService : IClientService
         };
 
 
-        // The client row is saved before its schema is created; if schema creation fails the row
-        // already exists.
-        var created = await _clientRepository.CreateAsync(client);
-        await _clientRepository.CreatePhysicalSchemaAsync(client.SchemaName);
+        // The client row is saved before its schema is created, in one database transaction; if
+        // schema creation fails, as for a schema name already in use, the row is rolled back.
+        var created = await _dbTransactionRunner.RunTransactionAsync(async () =>
+        {
+            await _clientRepository.CreateAsync(client);
+            await _clientRepository.CreatePhysicalSchemaAsync(client.SchemaName);
+            return client;
+        });
 
         return new ClientResponse
         {
@@ -218,6 +227,10 @@ public class ClientService : IClientService
             string cleanCnpj = CnpjNormalize.cnpjNormalizeRegex(request.Cnpj);
             if (!CnpjNormalize.IsValid(cleanCnpj))
                 throw new Exception(ErrorType.InvalidCnpj.ToString());
+
+            var existingClient = await _clientRepository.GetByCnpjAsync(cleanCnpj);
+            if (existingClient != null && existingClient.Id != client.Id)
+                throw new Exception(ErrorType.AlreadyExiste.ToString());
 
             client.Cnpj = cleanCnpj;
         }

@@ -127,18 +127,21 @@ namespace Melrarex.Application.Services
             if (existing == null)
                 throw new Exception(ErrorType.NotFound.ToString());
 
-            // A null Name keeps the current value, but an empty or whitespace Name is written as
-            // given.
-            existing.Name = request.Name ?? existing.Name;
+            // A null, empty or whitespace Name keeps the current value.
+            existing.Name = string.IsNullOrWhiteSpace(request.Name) ? existing.Name : request.Name;
 
-            // CPF is changed only when a non-blank value is sent; unlike creation, no duplicate
-            // check is made here.
+            // CPF is changed only when a non-blank value is sent; as on creation, a CPF of another
+            // member is refused.
             if (!string.IsNullOrWhiteSpace(request.Cpf))
             {
                 var cpf = CpfNormalize.cpfNormalizeRegex(request.Cpf);
 
                 if (!CpfNormalize.IsValid(cpf))
                     throw new Exception(ErrorType.InvalidCPF.ToString());
+
+                var other = await _memberRepository.GetByCpfAsync(cpf);
+                if (other != null && other.Id != existing.Id)
+                    throw new Exception(ErrorType.Existing.ToString());
 
                 existing.Cpf = cpf;
             }

@@ -66,6 +66,9 @@ namespace Melrarex.Application.Services
             if (!PasswordHasher.VerifyPassword(request.Password, user.Password))
                 throw new Exception("Senha inválida.");
 
+            if (!user.Status || user.IsDeleted)
+                throw new Exception("Conta inativa.");
+
             string currentSchema = _tenantProvider.GetSchemaName();
 
             var clientEntry = await _clientRepository.GetByIdAsync(user.IdClient);
@@ -233,7 +236,8 @@ namespace Melrarex.Application.Services
                 Name = updated.Name,
                 Email = updated.Email,
                 Phone = updated.Phone,
-                ProfileAccess = updated.ProfileAccess.ToString()
+                ProfileAccess = updated.ProfileAccess.ToString(),
+                IsActive = updated.Status
             };
         }
         /// <summary>
@@ -276,7 +280,8 @@ namespace Melrarex.Application.Services
                 Name = updated.Name,
                 Email = updated.Email,
                 Phone = updated.Phone,
-                ProfileAccess = updated.ProfileAccess.ToString()
+                ProfileAccess = updated.ProfileAccess.ToString(),
+                IsActive = updated.Status
             };
         }
         /// <summary>
@@ -301,7 +306,7 @@ namespace Melrarex.Application.Services
 
         /// <summary>
         /// Soft delete keeps the index entry, so a soft-deleted user still resolves to its schema
-        /// on login.
+        /// on login, which then refuses it.
         /// </summary>
         public async Task<bool> DeleteUserAsync(int id)
         {
@@ -328,7 +333,7 @@ namespace Melrarex.Application.Services
         }
 
         /// <summary>
-        /// Toggles between active and inactive; login itself does not check Status.
+        /// Toggles between active and inactive; login refuses an inactive user.
         /// </summary>
         public async Task<bool> ChangeStatusAsync(int id)
         {

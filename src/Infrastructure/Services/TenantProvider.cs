@@ -1,3 +1,6 @@
+using System.Security.Claims;
+using Melrarex.Domain.Enums;
+
 namespace Melrarex.Infrastructure.Services;
 
 /// <summary>
@@ -27,6 +30,15 @@ public class TenantProvider : ITenantProvider
     public int GetClientId()
     {
         return int.TryParse(Claim(TokenService.ClientIdClaim), out var clientId) ? clientId : 0;
+    }
+
+    /// <summary>
+    /// The signed-in user's id; 0 for an admin's or a client's token.
+    /// </summary>
+    public int GetUserId()
+    {
+        return _httpContextAccessor.HttpContext?.User.IsInRole(RoleType.User.ToString()) == true
+            && int.TryParse(Claim(ClaimTypes.NameIdentifier), out var userId) ? userId : 0;
     }
 
     public int GetMemberLimit()

@@ -178,8 +178,10 @@ namespace Melrarex.Application.Interfaces.Services.Category
                 if (newParent == null || newParent.IsDeleted)
                     throw new Exception(ErrorType.NotFound.ToString());
 
-                // The new parent's id is not compared with the category's own id, so a category
-                // can be set as its own parent.
+                // A category cannot be its own parent.
+                if (newParent.Id == category.Id)
+                    throw new Exception(ErrorType.InvalidData.ToString());
+
                 if (newParent.Level >= MAX_LEVEL)
                     throw new Exception(ErrorType.InvalidData.ToString()); //Novo pai no limite do nível
 
@@ -241,8 +243,12 @@ namespace Melrarex.Application.Interfaces.Services.Category
             if (category.ParentId.HasValue)
             {
                 var parent = await _categoryRepository.GetByIdAsync(category.ParentId.Value);
-                if (parent == null || parent.IsDeleted)
+                if (parent == null || parent.IsDeleted || parent.Level >= MAX_LEVEL)
                     throw new Exception(ErrorType.InvalidData.ToString());
+
+                // The parent may have moved since the delete, so type and level follow it again.
+                category.Type = parent.Type;
+                category.Level = parent.Level + 1;
             }
 
             category.IsDeleted = false;

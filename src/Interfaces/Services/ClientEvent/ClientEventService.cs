@@ -44,9 +44,9 @@ namespace Melrarex.Application.Interfaces.Services.ClientEvent
 
         public async Task<Domain.Entities.ClientEvent> RegisterAsync(ClientEventType type, EventEntityType entityType, int? entityId, object? data)
         {
-            // The id from GetClientId is stored as the user id. A value of 0 or less is treated as
+            // The signed-in user's id is stored. A value of 0 or less is treated as
             // having no user, so UserId and UserName are left null.
-            int userId = _tenantProvider.GetClientId();
+            int userId = _tenantProvider.GetUserId();
 
             string? userName = null;
             if (userId > 0)

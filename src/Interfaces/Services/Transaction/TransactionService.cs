@@ -319,18 +319,20 @@ public class TransactionService : ITransactionService
         {
             await _transactionRepository.UpdateAsync(transaction);
 
+            // A soft-deleted entry has no effect on any balance until it is restored, so it is
+            // left out here.
             // A move to another account is handled first, and it also covers an amount changed at
             // the same time: the old effect, computed from the previous amount, is taken off the
             // old account and the full new effect is put on the new one. For example, an income of
             // 100 moved to another account and raised to 150 gives -100 on the old account and
             // +150 on the new one.
-            if (previousAccountId != transaction.AccountId)
+            if (!transaction.IsDeleted && previousAccountId != transaction.AccountId)
             {
                 var previousBalanceChange = TransactionEntity.CalculateBalanceChange(transaction.Type, previousAmount);
                 await _bankAccountRepository.AdjustBalanceAsync(previousAccountId, -previousBalanceChange);
                 await _bankAccountRepository.AdjustBalanceAsync(transaction.AccountId, transaction.BalanceChange);
             }
-            else if (previousAmount != transaction.Amount)
+            else if (!transaction.IsDeleted && previousAmount != transaction.Amount)
             {
                 // The stored type never changes on update, so the previous effect is recomputed
                 // from the same type with the old amount. For example, an expense going from 80 to
